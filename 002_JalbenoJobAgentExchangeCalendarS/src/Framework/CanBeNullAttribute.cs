@@ -1,0 +1,9 @@
+using System;
+
+namespace Jalbeno.Framework.Annotations
+{
+	[AttributeUsage(AttributeTargets.All)]
+	public sealed class CanBeNullAttribute : Attribute
+	{
+	}
+}
