@@ -27,9 +27,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public Guid PropertySetId { get; }
         public string Name { get; }
 
-        /// <summary>
-        /// Equal for definitions of the same property set and name.
-        /// </summary>
         public string Id => PropertySetId.ToString("B") + Name;
     }
 
@@ -51,9 +48,7 @@ namespace Microsoft.Exchange.WebServices.Data
             this.service = service;
         }
 
-        /// <summary>
-        /// Reads a stored appointment with the extended properties that the property set names.
-        /// </summary>
+        // A stored appointment, with the extended properties that the property set names.
         internal Appointment(ExchangeService service, FolderId folderId, XElement stored, PropertySet propertySet) : this(service)
         {
             this.folderId = folderId;

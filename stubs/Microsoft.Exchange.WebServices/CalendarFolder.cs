@@ -25,9 +25,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal string Mailbox { get; }
 
-        /// <summary>
-        /// Null for the mailbox's calendar, else the id of a folder created under it.
-        /// </summary>
         internal string UniqueId { get; }
     }
 
@@ -106,9 +103,6 @@ namespace Microsoft.Exchange.WebServices.Data
             service.Save(parent);
         }
 
-        /// <summary>
-        /// The appointments that overlap the view's period: they begin before its end and end after its start.
-        /// </summary>
         public FindItemsResults<Appointment> FindAppointments(CalendarView view)
         {
             return new FindItemsResults<Appointment>(service.Open("FindItem", Id).Elements("Appointment")

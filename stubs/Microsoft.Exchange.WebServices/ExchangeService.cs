@@ -27,11 +27,9 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public ImpersonatedUserId(ConnectingIdType idType, string id)
         {
-            IdType = idType;
             Id = id;
         }
 
-        public ConnectingIdType IdType { get; }
         public string Id { get; }
     }
 
@@ -43,9 +41,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public bool TraceEnabled { get; set; }
         public TraceFlags TraceFlags { get; set; }
 
-        /// <summary>
-        /// Reads the store and returns the folder element that the request acts on.
-        /// </summary>
         internal XElement Open(string operation, FolderId folderId)
         {
             if (TraceEnabled && TraceFlags != TraceFlags.None)
