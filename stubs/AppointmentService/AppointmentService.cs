@@ -19,7 +19,7 @@ namespace AppointmentServiceStandIn
     public class AppointmentService : IAppointmentService, IAuthenticationService
     {
         private readonly string dataFile;
-        private readonly HashSet<string> issuedTokens = new HashSet<string>();
+        private readonly HashSet<string> issuedAuthorizations = new HashSet<string>();
 
         public AppointmentService(string dataFile)
         {
@@ -34,7 +34,7 @@ namespace AppointmentServiceStandIn
                 return null;
             }
             var token = new JsonWebToken { AccessToken = Guid.NewGuid().ToString("N") };
-            issuedTokens.Add(token.AccessToken);
+            issuedAuthorizations.Add("Bearer " + token.AccessToken);
             return token;
         }
 
@@ -42,7 +42,7 @@ namespace AppointmentServiceStandIn
         {
             var request = (HttpRequestMessageProperty)OperationContext.Current.IncomingMessageProperties[HttpRequestMessageProperty.Name];
             var authorization = request.Headers[HttpRequestHeader.Authorization];
-            if (authorization != null && !issuedTokens.Any(token => authorization == "Bearer " + token))
+            if (authorization != null && !issuedAuthorizations.Contains(authorization))
             {
                 throw new FaultException("The access token was not issued by this service.");
             }
