@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Xml.Linq;
@@ -104,6 +105,7 @@ namespace Jalbeno.JobAgent.Tests
             Assert.Empty(Calendar("anna.berg@example.com"));
             Assert.Single(Calendar("jonas.lind@example.com"));
             Assert.Contains("EwsRequest: CreateItem in mailbox jonas.lind@example.com", output.ToString());
+            Assert.False(ServicePointManager.ServerCertificateValidationCallback(null, null, null, SslPolicyErrors.RemoteCertificateChainErrors));
         }
 
         [Fact]

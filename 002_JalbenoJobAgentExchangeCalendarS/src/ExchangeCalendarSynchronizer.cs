@@ -153,7 +153,7 @@ namespace Jalbeno.JobAgent.ExchangeCalendarSynchronisationJob
 						if ((certificate.Subject == certificate.Issuer) &&
 							(status.Status == X509ChainStatusFlags.UntrustedRoot))
 						{
-							// Self-signed certificates with an untrusted root are valid. 
+							// Self-signed certificates with an untrusted root are checked no further; they are refused below.
 							continue;
 						}
 						if (status.Status != X509ChainStatusFlags.NoError)
@@ -165,9 +165,9 @@ namespace Jalbeno.JobAgent.ExchangeCalendarSynchronisationJob
 					}
 				}
 				// When processing reaches this line, the only errors in the certificate chain are 
-				// untrusted root errors for self-signed certificates. These certificates are valid
-				// for default Exchange server installations, so return true.
-				return true;
+				// untrusted root errors for self-signed certificates, or the chain has no status at all.
+				// Anyone can make such a certificate, so the method returns false.
+				return false;
 			}
 			// In all other cases, return false.
 			return false;
