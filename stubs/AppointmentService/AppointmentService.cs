@@ -1,5 +1,6 @@
-// Stand-in for the appointment and authentication WCF services: serves the contracts of 003 from an
-// XML data file of users, departments, persons and their duties, read anew on each call.
+// Stand-in for the appointment and authentication WCF services: serves the contracts in
+// Jalbeno.WCF.AppointmentService.Contracts from an XML data file of users, departments, persons and
+// their duties, read anew on each call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
