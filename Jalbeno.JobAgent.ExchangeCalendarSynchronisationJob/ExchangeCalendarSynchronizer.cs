@@ -83,7 +83,7 @@ namespace Jalbeno.JobAgent.ExchangeCalendarSynchronisationJob
 					}
 
                     var dictionaryDepartmentAppointmentData =
-						keyValuePair.Value.ToDictionary(a => a.Id.ToString());
+						keyValuePair.Value.ToDictionary(a => a.Id);
 					var calendarView = new CalendarView(period.Start, period.End) { PropertySet = new PropertySet(BasePropertySet.FirstClassProperties, JalbenoIdExtendedPropertyDefinition) };
 					m_logger.Info(String.Format("Searching for appointments between {0:d} and {1:d} ...", period.Start, period.End));
 					var findAppointments = calendar.FindAppointments(calendarView);
